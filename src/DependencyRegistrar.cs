@@ -2,7 +2,6 @@ using Autofac;
 using System.Collections.Generic;
 using System.Linq;
 using Nop.Core.Configuration;
-using Nop.Core.Data;
 using Nop.Core.Infrastructure;
 using Nop.Core.Infrastructure.DependencyManagement;
 using Nop.Services.Payments;

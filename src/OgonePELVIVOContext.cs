@@ -2,12 +2,6 @@ using Nop.Core.Plugins;
 
 namespace Nop.Plugin.Payments.OgonePELVIVO
 {
-    /// <summary>
-    /// Unknown is the value for any system name matching none of the four variant names.
-    /// </summary>
-    public enum InstanceTypes { Unknown, PostFinanceDirectLink, OgoneDirectLink, PostFinanceRedirect, OgoneRedirect };
-
-
     public class OgonePELVIVOContext
     {
         public InstanceTypes InstanceType { get; set; }

@@ -1,15 +1,12 @@
 using System.Collections.Generic;
 using Nop.Core.Configuration;
 using Nop.Core.Domain.Orders;
-using Nop.Core.Domain;
 using Nop.Core.Domain.Payments;
 using Nop.Services.Payments;
 using Nop.Services.Orders;
 using Nop.Core.Plugins;
-using Nop.Services.Customers;
 using Nop.Core.Domain.Customers;
 using Nop.Services.Configuration;
-using Nop.Core.Caching;
 using Nop.Core.Infrastructure;
 
 namespace Nop.Plugin.Payments.OgonePELVIVO

@@ -20,7 +20,6 @@ using Nop.Services.Directory;
 using Nop.Core.Domain.Directory;
 using Nop.Services.Common;
 using Nop.Core.Domain.Customers;
-using Nop.Core.Domain.Messages;
 using Nop.Services.Localization;
 
 namespace Nop.Plugin.Payments.OgonePELVIVO.Controllers

@@ -1,6 +1,5 @@
 using Nop.Web.Framework;
 using Nop.Web.Framework.Mvc;
-using Nop.Web.Framework.Validators;
 
 using System.Collections.Generic;
 
