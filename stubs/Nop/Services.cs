@@ -4,6 +4,7 @@
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.IO;
 using System.Linq;
 using System.Web.Routing;
@@ -60,7 +61,9 @@ namespace Nop.Services.Configuration
     }
 
     /// <summary>
-    /// Stores each property of a settings class under "ClassName.PropertyName" in Settings.json.
+    /// Stores each property of a settings class as an invariant string under
+    /// "ClassName.PropertyName" in Settings.json (a list of strings joined by commas), so a null
+    /// string reads back as an empty one.
     /// </summary>
     public class SettingService : ISettingService
     {
@@ -72,26 +75,33 @@ namespace Nop.Services.Configuration
         public object LoadSetting(Type type)
         {
             var settings = Activator.CreateInstance(type);
-            var stored = JsonFile.Update<Dictionary<string, object>>("Settings.json", null);
-            object value;
+            var stored = JsonFile.Update<Dictionary<string, string>>("Settings.json", null);
+            string value;
             foreach (var property in type.GetProperties().Where(p => p.CanWrite))
                 if (stored.TryGetValue(type.Name + "." + property.Name, out value))
-                    property.SetValue(settings, JsonFile.Serializer.ConvertToType(value, property.PropertyType));
+                    property.SetValue(settings, property.PropertyType == typeof(List<string>)
+                        ? value.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries).ToList()
+                        : TypeDescriptor.GetConverter(property.PropertyType).ConvertFromInvariantString(value));
             return settings;
         }
 
         public void SaveSetting<T>(T settings) where T : ISettings, new()
         {
-            JsonFile.Update<Dictionary<string, object>>("Settings.json", stored =>
+            JsonFile.Update<Dictionary<string, string>>("Settings.json", stored =>
             {
                 foreach (var property in typeof(T).GetProperties().Where(p => p.CanRead))
-                    stored[typeof(T).Name + "." + property.Name] = property.GetValue(settings);
+                {
+                    var value = property.GetValue(settings);
+                    stored[typeof(T).Name + "." + property.Name] = value is List<string>
+                        ? string.Join(",", (List<string>)value)
+                        : TypeDescriptor.GetConverter(property.PropertyType).ConvertToInvariantString(value);
+                }
             });
         }
 
         public void DeleteSetting<T>() where T : ISettings, new()
         {
-            JsonFile.Update<Dictionary<string, object>>("Settings.json", stored =>
+            JsonFile.Update<Dictionary<string, string>>("Settings.json", stored =>
             {
                 foreach (var key in stored.Keys.Where(k => k.StartsWith(typeof(T).Name + ".")).ToList())
                     stored.Remove(key);
@@ -340,7 +350,16 @@ namespace Nop.Services.Orders
         public PlaceOrderResult PlaceOrder(ProcessPaymentRequest processPaymentRequest)
         {
             var result = new PlaceOrderResult();
-            var paymentResult = paymentService.ProcessPayment(processPaymentRequest);
+            ProcessPaymentResult paymentResult;
+            try
+            {
+                paymentResult = paymentService.ProcessPayment(processPaymentRequest);
+            }
+            catch (Exception e)
+            {
+                result.Errors.Add(e.Message);
+                return result;
+            }
             foreach (var error in paymentResult.Errors)
                 result.Errors.Add(error);
             if (result.Errors.Any())

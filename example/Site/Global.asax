@@ -1,0 +1,1 @@
+<%@ Application Inherits="Shop.ShopApplication" Language="C#" %>
