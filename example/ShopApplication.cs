@@ -176,7 +176,9 @@ namespace Shop
 
         public ActionResult PaymentMethod()
         {
-            ViewBag.Cart = workContext.CurrentCustomer.ShoppingCartItems;
+            var cart = workContext.CurrentCustomer.ShoppingCartItems;
+            ViewBag.Cart = cart;
+            ViewBag.Total = orderTotalCalculationService.GetShoppingCartTotal(cart, usePaymentMethodAdditionalFee: false);
             return View(paymentService.LoadActivePaymentMethods(workContext.CurrentCustomer, storeContext.CurrentStore.Id));
         }
 

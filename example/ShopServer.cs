@@ -24,9 +24,8 @@ namespace Shop
         public static void Main(string[] args)
         {
             var port = args.Length > 1 && args[0] == "--port" ? int.Parse(args[1]) : 5080;
-            var program = AppDomain.CurrentDomain.BaseDirectory;
             using (var directLink = new DirectLink.DirectLinkServer(port + 1))
-            using (var shop = new ShopServer(Path.Combine(program, "wwwroot"), port))
+            using (var shop = new ShopServer(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "wwwroot"), port))
             {
                 Console.WriteLine("Shop: " + shop.Url);
                 Console.WriteLine("DirectLink stand-in (enter it as the DirectLink Url): " + directLink.Url);
@@ -40,11 +39,11 @@ namespace Shop
         /// </summary>
         public ShopServer(string root, int port)
         {
-            var program = Path.GetDirectoryName(typeof(ShopServer).Assembly.Location);
+            var program = AppDomain.CurrentDomain.BaseDirectory;
             Directory.CreateDirectory(Path.Combine(root, "bin"));
             foreach (var dll in Directory.GetFiles(program, "*.dll"))
                 File.Copy(dll, Path.Combine(root, "bin", Path.GetFileName(dll)), true);
-            File.Copy(typeof(ShopServer).Assembly.Location, Path.Combine(root, "bin", "Shop.dll"), true);
+            File.Copy(Path.Combine(program, "Shop.exe"), Path.Combine(root, "bin", "Shop.dll"), true);
             CopyTree(Path.Combine(program, "Site"), root);
             CopyTree(Path.Combine(program, "Plugins"), Path.Combine(root, "Plugins"));
             host = (ShopHost)ApplicationHost.CreateApplicationHost(typeof(ShopHost), "/", Path.GetFullPath(root));

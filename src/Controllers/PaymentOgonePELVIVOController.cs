@@ -486,7 +486,7 @@ namespace Nop.Plugin.Payments.OgonePELVIVO.Controllers
                 }
                 else
                 {
-                    order = _orderService.GetOrderByAuthorizationTransactionIdAndPaymentMethod(orderid, "Payments.OgonePELVIVO");
+                    order = _orderService.GetOrderByAuthorizationTransactionIdAndPaymentMethod(orderid, "Payments." + settingsservice.Context.InstanceName);
                 }
 
                 if (order != null)
