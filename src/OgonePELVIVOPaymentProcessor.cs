@@ -188,6 +188,7 @@ namespace Nop.Plugin.Payments.OgonePELVIVO
             Stream res2 = resss.GetResponseStream();
             StreamReader sr = new StreamReader(res2, Encoding.UTF8);
             XDocument xml = XDocument.Load(sr);
+            resss.Close();
             // First() throws if the reply has no ncresponse element with a STATUS attribute.
             var STS = (from a in xml.Descendants("ncresponse").Attributes("STATUS")
                        select a.Value).First();
