@@ -31,9 +31,9 @@ namespace Shop
     {
         protected void Application_Start()
         {
-            ShopData.Store = new Store { Id = 1, Name = "Example shop" };
+            ShopData.Store = new Store { Id = 1 };
             ShopData.Currency = new Currency { Id = 1, CurrencyCode = "CHF", Rate = 1 };
-            ShopData.Language = new Language { Id = 1, Name = "English", LanguageCulture = "en-US" };
+            ShopData.Language = new Language { Id = 1, LanguageCulture = "en-US" };
             ShopData.Customers.Add(new Customer { Id = 1, Username = "admin", IsAdmin = true });
             ShopData.Customers.Add(new Customer { Id = 2, Username = "shopper" });
             HomeController.FillCart(ShopData.Customers[1]);

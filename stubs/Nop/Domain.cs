@@ -47,7 +47,6 @@ namespace Nop.Core
         public static Currency Currency { get; set; }
         public static Language Language { get; set; }
         public static List<Customer> Customers { get; } = new List<Customer>();
-        public static List<Order> Orders { get; } = new List<Order>();
     }
 }
 
@@ -69,7 +68,6 @@ namespace Nop.Core.Domain.Stores
 {
     public class Store : BaseEntity
     {
-        public string Name { get; set; }
     }
 }
 
@@ -90,7 +88,6 @@ namespace Nop.Core.Domain.Localization
 {
     public class Language : BaseEntity
     {
-        public string Name { get; set; }
         public string LanguageCulture { get; set; }
     }
 }
@@ -114,8 +111,7 @@ namespace Nop.Core.Domain.Orders
 {
     public enum ShoppingCartType
     {
-        ShoppingCart = 1,
-        Wishlist = 2
+        ShoppingCart = 1
     }
 
     public class ShoppingCartItem : BaseEntity
@@ -133,9 +129,7 @@ namespace Nop.Core.Domain.Orders
     public enum OrderStatus
     {
         Pending = 10,
-        Processing = 20,
-        Complete = 30,
-        Cancelled = 40
+        Processing = 20
     }
 
     public class Order : BaseEntity

@@ -38,8 +38,7 @@ namespace Nop.Core.Plugins
     public enum LoadPluginsMode
     {
         All = 0,
-        InstalledOnly = 10,
-        NotInstalledOnly = 20
+        InstalledOnly = 10
     }
 
     public interface IPlugin
@@ -138,7 +137,7 @@ namespace Nop.Core.Plugins
     {
         public IEnumerable<PluginDescriptor> GetPluginDescriptors(LoadPluginsMode loadMode = LoadPluginsMode.InstalledOnly)
         {
-            return PluginManager.Plugins.Where(p => loadMode == LoadPluginsMode.All || p.Installed == (loadMode == LoadPluginsMode.InstalledOnly));
+            return PluginManager.Plugins.Where(p => loadMode == LoadPluginsMode.All || p.Installed);
         }
 
         public PluginDescriptor GetPluginDescriptorBySystemName(string systemName, LoadPluginsMode loadMode = LoadPluginsMode.InstalledOnly)

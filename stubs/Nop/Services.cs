@@ -432,17 +432,13 @@ namespace Nop.Services.Payments
 {
     public enum PaymentMethodType
     {
-        Unknown = 0,
         Standard = 10,
-        Redirection = 15,
-        Button = 20
+        Redirection = 15
     }
 
     public enum RecurringPaymentType
     {
-        NotSupported = 0,
-        Manual = 10,
-        Automatic = 20
+        NotSupported = 0
     }
 
     public class ProcessPaymentRequest
@@ -481,13 +477,13 @@ namespace Nop.Services.Payments
         public string AuthorizationTransactionCode { get; set; }
     }
 
-    public class CapturePaymentRequest { public Order Order { get; set; } }
+    public class CapturePaymentRequest { }
     public class CapturePaymentResult : PaymentResult { }
-    public class RefundPaymentRequest { public Order Order { get; set; } }
+    public class RefundPaymentRequest { }
     public class RefundPaymentResult : PaymentResult { }
-    public class VoidPaymentRequest { public Order Order { get; set; } }
+    public class VoidPaymentRequest { }
     public class VoidPaymentResult : PaymentResult { }
-    public class CancelRecurringPaymentRequest { public Order Order { get; set; } }
+    public class CancelRecurringPaymentRequest { }
     public class CancelRecurringPaymentResult : PaymentResult { }
 
     public interface IPaymentMethod : IPlugin
