@@ -58,6 +58,10 @@ namespace Nop.Plugin.Payments.OgonePELVIVO.Tests
         [Fact]
         public void PaymentInfoListsTheEnabledBrandsWithTheLocalOrTheCdnTemplate()
         {
+            shop.Configure("OgonePELVIVO", "SkipPaymentInfo", "true");
+            Assert.Equal("/Checkout/Confirm", shop.Location("Checkout/PaymentMethod", "paymentMethod", "Payments.OgonePELVIVO"));
+            Assert.Equal("/Checkout/PaymentInfo", shop.Location("Checkout/PaymentMethod", "paymentMethod", "Payments.PostFinancePELVIVO"));
+
             shop.Configure("OgonePELVIVO", "PaymentMethods", "VISA,Maestro", "CDNTemplates", "false", "IframeEmbed", "false");
             var page = Select("OgonePELVIVO");
             Assert.Contains("class=\"Visa\" data-template=\"" + shop.Url + "Plugins/Payments.OgonePELVIVO/Content/PaymentOgonePELVIVO/Templates/Vorlage3.html\"", page);
