@@ -48,7 +48,8 @@ namespace Nop.Plugin.Payments.OgonePELVIVO.Tests
 
         private Order LastOrder()
         {
-            return Orders()[Orders().Count - 1];
+            var orders = Orders();
+            return orders[orders.Count - 1];
         }
 
         [Fact]

@@ -26,19 +26,24 @@ namespace Nop.Core
         private Customer SessionCustomer(string key)
         {
             var id = httpContext.Session?[key] as int?;
-            return ShopData.Customers.FirstOrDefault(c => id.HasValue ? c.Id == id : !c.IsAdmin && key == "CustomerId");
+            return ShopData.Customers.FirstOrDefault(c => c.Id == id);
+        }
+
+        private Customer SignedIn
+        {
+            get { return SessionCustomer("CustomerId") ?? ShopData.Customers.FirstOrDefault(c => !c.IsAdmin); }
         }
 
         public Customer CurrentCustomer
         {
-            get { return (OriginalCustomerIfImpersonated != null ? SessionCustomer("ImpersonatedCustomerId") : null) ?? SessionCustomer("CustomerId"); }
+            get { return (OriginalCustomerIfImpersonated != null ? SessionCustomer("ImpersonatedCustomerId") : null) ?? SignedIn; }
         }
 
         public Customer OriginalCustomerIfImpersonated
         {
             get
             {
-                var customer = SessionCustomer("CustomerId");
+                var customer = SignedIn;
                 return customer != null && customer.IsAdmin && SessionCustomer("ImpersonatedCustomerId") != null ? customer : null;
             }
         }

@@ -565,20 +565,22 @@ namespace Nop.Services.Payments
             return paymentMethod == null ? 0 : paymentMethod.GetAdditionalHandlingFee(cart);
         }
 
-        public virtual ProcessPaymentResult ProcessPayment(ProcessPaymentRequest processPaymentRequest)
+        private IPaymentMethod LoadPaymentMethodOrThrow(string systemName)
         {
-            var paymentMethod = LoadPaymentMethodBySystemName(processPaymentRequest.PaymentMethodSystemName);
+            var paymentMethod = LoadPaymentMethodBySystemName(systemName);
             if (paymentMethod == null)
                 throw new InvalidOperationException("Payment method couldn't be loaded");
-            return paymentMethod.ProcessPayment(processPaymentRequest);
+            return paymentMethod;
+        }
+
+        public virtual ProcessPaymentResult ProcessPayment(ProcessPaymentRequest processPaymentRequest)
+        {
+            return LoadPaymentMethodOrThrow(processPaymentRequest.PaymentMethodSystemName).ProcessPayment(processPaymentRequest);
         }
 
         public virtual void PostProcessPayment(PostProcessPaymentRequest postProcessPaymentRequest)
         {
-            var paymentMethod = LoadPaymentMethodBySystemName(postProcessPaymentRequest.Order.PaymentMethodSystemName);
-            if (paymentMethod == null)
-                throw new InvalidOperationException("Payment method couldn't be loaded");
-            paymentMethod.PostProcessPayment(postProcessPaymentRequest);
+            LoadPaymentMethodOrThrow(postProcessPaymentRequest.Order.PaymentMethodSystemName).PostProcessPayment(postProcessPaymentRequest);
         }
 
         public virtual bool CanRePostProcessPayment(Order order)
