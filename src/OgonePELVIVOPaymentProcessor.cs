@@ -166,9 +166,8 @@ namespace Nop.Plugin.Payments.OgonePELVIVO
                     {
                         POSTDATA += "&";
                     }
-                    // Keys and values are joined into a form body as they stand, with no URL
-                    // encoding.
-                    POSTDATA += kvp.Key + "=" + kvp.Value;
+                    // Keys and values are URL-encoded into a form body.
+                    POSTDATA += HttpUtility.UrlEncode(kvp.Key) + "=" + HttpUtility.UrlEncode(kvp.Value);
                 }
             }
             // Any network or HTTP error status thrown here, or malformed XML below, propagates out
@@ -192,10 +191,20 @@ namespace Nop.Plugin.Payments.OgonePELVIVO
             // First() throws if the reply has no ncresponse element with a STATUS attribute.
             var STS = (from a in xml.Descendants("ncresponse").Attributes("STATUS")
                        select a.Value).First();
+            var NCERROR = (from a in xml.Descendants("ncresponse").Attributes("NCERROR")
+                           select a.Value).FirstOrDefault();
             _logger.Information(xml.ToString());
 
-            // Any reply that gets this far counts as at least Authorized, even when STS is neither
-            // 9 nor 91; only those codes raise it to Paid, and 91 only when Status91Paid is set.
+            // An error code, or status 0 (invalid or incomplete), 2 (authorisation refused) or 93
+            // (payment refused), means the capture failed, so the order is not placed.
+            if ((NCERROR ?? "0") != "0" || STS == "0" || STS == "2" || STS == "93")
+            {
+                result.AddError("Payment was refused by the gateway (status " + STS + ")");
+                return result;
+            }
+
+            // Any other reply counts as at least Authorized; only 9 and 91 raise it to Paid, and 91
+            // only when Status91Paid is set.
             result.NewPaymentStatus = PaymentStatus.Authorized;
             result.AuthorizationTransactionId = ORDERID;
             result.AuthorizationTransactionCode = PAYID;
@@ -265,8 +274,7 @@ namespace Nop.Plugin.Payments.OgonePELVIVO
             eInfo.HashKey = settingsservice.Settings.HashKey;
 
             // Extra gateway parameters come from settings, one "name=value" per line; lines
-            // without "=" are skipped, and anything after a second "=" is dropped because only
-            // ss[1] is used.
+            // without "=" are skipped, and the value runs to the end of the line.
             var packs = settingsservice.Settings.Parameters;
             string line;
 
@@ -277,7 +285,7 @@ namespace Nop.Plugin.Payments.OgonePELVIVO
             {
                 if (line.Contains("="))
                 {
-                    var ss = line.Split('=');
+                    var ss = line.Split(new[] { '=' }, 2);
                     // These are added before the fixed parameters below, so a name repeated there
                     // ends up twice in the collection.
                     eInfo.Parameters.Add(ss[0], ss[1]);
@@ -330,7 +338,7 @@ namespace Nop.Plugin.Payments.OgonePELVIVO
                     {
                         q += "&";
                     }
-                    q += kvp.Key + "=" + kvp.Value;
+                    q += HttpUtility.UrlEncode(kvp.Key) + "=" + HttpUtility.UrlEncode(kvp.Value);
                 }
                 _httpContext.Response.Redirect(settingsservice.Settings.GatewayUrl + q);
             }

@@ -73,6 +73,18 @@ namespace Nop.Plugin.Payments.OgonePELVIVO.Tests
                 shop.DirectLink.Status = "5";
             }
             Assert.Equal(Nop.Core.Domain.Payments.PaymentStatus.Paid, LastOrder().PaymentStatus);
+
+            var placed = Orders().Count;
+            shop.DirectLink.Status = "93";
+            try
+            {
+                Assert.Contains("Payment was refused by the gateway (status 93)", PlaceOrder("OgonePELVIVO", "phrase-OgonePELVIVO", "T3"));
+            }
+            finally
+            {
+                shop.DirectLink.Status = "5";
+            }
+            Assert.Equal(placed, Orders().Count);
         }
 
         [Fact]

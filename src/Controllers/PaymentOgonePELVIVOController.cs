@@ -343,7 +343,7 @@ namespace Nop.Plugin.Payments.OgonePELVIVO.Controllers
             {
                 if (line.Contains("="))
                 {
-                    splitted = line.Split('=');
+                    splitted = line.Split(new[] { '=' }, 2);
                     postinfo.Parameters.Add(splitted[0], splitted[1]);
                 }
             }
