@@ -34,6 +34,22 @@ namespace Nop.Plugin.Payments.OgonePELVIVO.Tests
             return response.Headers.Location?.ToString() ?? response.Content.ReadAsStringAsync().Result;
         }
 
+        /// <summary>
+        /// Places a direct-entry order while the DirectLink stand-in answers the given status.
+        /// </summary>
+        private string PlaceOrderCapturedWith(string directLinkStatus, string transaction)
+        {
+            shop.DirectLink.Status = directLinkStatus;
+            try
+            {
+                return PlaceOrder("OgonePELVIVO", "phrase-OgonePELVIVO", transaction);
+            }
+            finally
+            {
+                shop.DirectLink.Status = "5";
+            }
+        }
+
         private string Gateway(string handler, string variant, string orderId, string status, string passPhrase = null)
         {
             var response = shop.Send("Plugins/PaymentOgonePELVIVO/" + handler + "?" + InstalledShopFixture.Signed(passPhrase ?? "phrase-" + variant,
@@ -63,27 +79,11 @@ namespace Nop.Plugin.Payments.OgonePELVIVO.Tests
             Assert.Equal("T1", LastOrder().AuthorizationTransactionId);
             Assert.Equal("PAY-T1", LastOrder().AuthorizationTransactionCode);
 
-            shop.DirectLink.Status = "9";
-            try
-            {
-                PlaceOrder("OgonePELVIVO", "phrase-OgonePELVIVO", "T2");
-            }
-            finally
-            {
-                shop.DirectLink.Status = "5";
-            }
+            PlaceOrderCapturedWith("9", "T2");
             Assert.Equal(Nop.Core.Domain.Payments.PaymentStatus.Paid, LastOrder().PaymentStatus);
 
             var placed = Orders().Count;
-            shop.DirectLink.Status = "93";
-            try
-            {
-                Assert.Contains("Payment was refused by the gateway (status 93)", PlaceOrder("OgonePELVIVO", "phrase-OgonePELVIVO", "T3"));
-            }
-            finally
-            {
-                shop.DirectLink.Status = "5";
-            }
+            Assert.Contains("Payment was refused by the gateway (status 93)", PlaceOrderCapturedWith("93", "T3"));
             Assert.Equal(placed, Orders().Count);
         }
 
